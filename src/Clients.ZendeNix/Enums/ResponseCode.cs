@@ -1,0 +1,8 @@
+namespace Clients.ZendeNix.Enums
+{
+    public enum ResponseCode
+    {
+        Error = 0,
+        Ok = 1
+    }
+}

@@ -1,0 +1,6 @@
+namespace Clients.ZendeNix.Models
+{
+    public class CancelResponse : ResponseBase
+    {
+    }
+}

@@ -1,0 +1,19 @@
+using Newtonsoft.Json;
+
+namespace Clients.ZendeNix.Models
+{
+    public class CheckPaymentResponse : ResponseBase
+    {
+        [JsonProperty("sale_token")]
+        public string SaleToken { get; set; }
+
+        [JsonProperty("status")]
+        public short Status { get; set; }
+
+        [JsonProperty("result")]
+        public bool? Result { get; set; }
+
+        [JsonProperty("data_pay")]
+        public DataPay DataPay { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace Clients.ZendeNix.Models
+{
+    public class OnPayCallbackRequest
+    {
+        [JsonProperty("sale_token")]
+        public string SaleToken { get; set; }
+    }
+}
