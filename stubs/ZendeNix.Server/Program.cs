@@ -56,6 +56,8 @@ namespace ZendeNix.Server
             var settings = app.Configuration.Get<StubSettings>();
             var operations = new List<Operation>();
             var sync = new object();
+            Operation Find(string saleToken) => operations.Find(o => o.SaleToken == saleToken);
+            bool IsUnknownPos(string key) => key != null && settings.Pos.All(pos => pos.key != key);
 
             app.UseWebSockets();
             app.Use(async (context, next) =>
@@ -77,7 +79,7 @@ namespace ZendeNix.Server
                 }
                 lock (sync)
                 {
-                    if (body.key != null && settings.Pos.All(pos => pos.key != body.key))
+                    if (IsUnknownPos(body.key))
                     {
                         return Error(ResponseCodeError.NotFoundPos, "Касса не найдена");
                     }
@@ -98,7 +100,7 @@ namespace ZendeNix.Server
             {
                 lock (sync)
                 {
-                    var operation = operations.Find(o => o.SaleToken == sale_token);
+                    var operation = Find(sale_token);
                     return operation == null ? Error(ResponseCodeError.OperationNotFound, "Операция не найдена") : Results.Json(operation.View());
                 }
             });
@@ -107,7 +109,7 @@ namespace ZendeNix.Server
             {
                 lock (sync)
                 {
-                    if (body.key != null && settings.Pos.All(pos => pos.key != body.key))
+                    if (IsUnknownPos(body.key))
                     {
                         return Error(ResponseCodeError.NotFoundPos, "Касса не найдена");
                     }
@@ -126,7 +128,7 @@ namespace ZendeNix.Server
             {
                 lock (sync)
                 {
-                    var operation = operations.Find(o => o.SaleToken == body.sale_token);
+                    var operation = Find(body.sale_token);
                     if (operation?.Status == Operation.Returned)
                     {
                         return Error(ResponseCodeError.OperationInReturnStatus, "Операция уже возвращена");
@@ -144,8 +146,8 @@ namespace ZendeNix.Server
             {
                 lock (sync)
                 {
-                    var operation = operations.Find(o => o.SaleToken == body.sale_token && o.Status == Operation.Waiting);
-                    if (operation == null)
+                    var operation = Find(body.sale_token);
+                    if (operation?.Status != Operation.Waiting)
                     {
                         return Error(ResponseCodeError.OperationNotFound, "Ожидающая операция не найдена");
                     }
@@ -193,7 +195,7 @@ namespace ZendeNix.Server
                 Operation operation;
                 lock (sync)
                 {
-                    operation = operations.Find(o => o.SaleToken == saleToken);
+                    operation = Find(saleToken);
                 }
                 if (operation == null)
                 {
