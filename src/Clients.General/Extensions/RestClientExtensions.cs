@@ -27,7 +27,7 @@ namespace Clients.General.Extensions
             var response = client.Execute<T>(request, logger);
             for (var attempt = 2; attempt <= maxAttempts && !response.IsSuccessful; attempt++)
             {
-                logger?.Warning("Попытка {Attempt} из {MaxAttempts}: {Uri}", attempt, maxAttempts, response.ResponseUri ?? client.BuildUri(request));
+                logger?.Warning("Попытка {Attempt} из {MaxAttempts}", attempt, maxAttempts);
                 Thread.Sleep(delayBetweenAttemptsInMilliseconds);
                 response = client.Execute<T>(request, logger);
             }
