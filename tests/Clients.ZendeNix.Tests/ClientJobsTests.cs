@@ -145,13 +145,12 @@ namespace Clients.ZendeNix.Tests
         }
 
         [Fact]
-        public void SafeExecute_RetriesUnsuccessfulCall_UpToItsAttempts()
+        public void Return_RetriesUnsuccessfulCall_UpToItsAttempts()
         {
-            foreach (var (failures, calls, successful) in new[] { (5, 3, false), (1, 2, true) })
+            foreach (var (failures, calls, successful) in new[] { (30, 25, false), (1, 2, true) })
             {
                 var handler = new FailingHandler(failures);
-                var client = new RestClient(new RestClientOptions(_config.Server) { ConfigureMessageHandler = _ => handler });
-                Assert.Equal(successful, client.SafeExecute<ReturnResponse>(new RestRequest("api/s1/operation/return"), _logger, 3, 1).IsSuccessful);
+                Assert.Equal(successful, new PaymentClient(_logger, _config, _ => handler).Return("sale-token").IsSuccessful);
                 Assert.Equal(calls, handler.Calls);
             }
         }
