@@ -100,18 +100,24 @@ namespace Clients.ZendeNix.Tests
         [Fact]
         public async Task PaymentWaiting_CallsBackWithPaidResult_OrReportsDisconnection()
         {
-            var created = new PaymentClient(_logger, _config).Create(100).Data;
-            var callback = new TaskCompletionSource<OnPayCallbackResponce>();
-            new ZendeNixWebSocketClient(_logger).PaymentWaiting(created.DataSocket.SocketServer, created.SaleToken, result => callback.TrySetResult(result));
-            Pay(created.SaleToken, 5);
-            var paid = await callback.Task.WaitAsync(TimeSpan.FromSeconds(10));
-            Assert.True(paid.Result);
-            Assert.Equal(105, paid.DataPay.TotalCost);
-            Assert.False(RxWebSocketEvent.IsDisconnectedEvent.Value);
+            foreach (var logger in new[] { _logger, null })
+            {
+                var created = new PaymentClient(_logger, _config).Create(100).Data;
+                var callback = new TaskCompletionSource<OnPayCallbackResponce>();
+                new ZendeNixWebSocketClient(logger).PaymentWaiting(created.DataSocket.SocketServer, created.SaleToken, result => callback.TrySetResult(result));
+                Pay(created.SaleToken, 5);
+                var paid = await callback.Task.WaitAsync(TimeSpan.FromSeconds(10));
+                Assert.True(paid.Result);
+                Assert.Equal(105, paid.DataPay.TotalCost);
+                Assert.False(RxWebSocketEvent.IsDisconnectedEvent.Value);
+            }
 
-            var disconnected = RxWebSocketEvent.IsDisconnectedEvent.Where(isDisconnected => isDisconnected).FirstAsync().ToTask();
-            new ZendeNixWebSocketClient(_logger).PaymentWaiting(ClosedAddress("ws"), created.SaleToken, result => { });
-            Assert.True(await disconnected.WaitAsync(TimeSpan.FromSeconds(10)));
+            foreach (var socketServer in new[] { ClosedAddress("ws"), "not a socket address" })
+            {
+                var disconnected = RxWebSocketEvent.IsDisconnectedEvent.Skip(1).Where(isDisconnected => isDisconnected).FirstAsync().ToTask();
+                new ZendeNixWebSocketClient(_logger).PaymentWaiting(socketServer, "sale-token", result => { });
+                Assert.True(await disconnected.WaitAsync(TimeSpan.FromSeconds(10)));
+            }
         }
 
         [Fact]

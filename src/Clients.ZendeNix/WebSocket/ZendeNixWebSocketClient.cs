@@ -43,7 +43,7 @@ namespace Clients.ZendeNix.WebSocket
                 {
                     try
                     {
-                        _webSocketClient.Start();
+                        _webSocketClient.StartOrFail().Wait();
                     }
                     catch (Exception ex)
                     {
@@ -54,6 +54,7 @@ namespace Clients.ZendeNix.WebSocket
             catch (Exception ex)
             {
                 _logger?.Information(ex, "[{0}] Failed to create websocket client: {1}", nameof(ZendeNixWebSocketClient), ex.Message);
+                RxWebSocketEvent.IsDisconnected(true);
                 throw;
             }
         }
@@ -91,14 +92,14 @@ namespace Clients.ZendeNix.WebSocket
                     };
                     RxWebSocketEvent.IsDisconnected(false);
                     InitWebSocketClient(socketServer);
-                    if (!_webSocketClient.IsRunning)
+                    if (_webSocketClient.IsRunning)
                     {
                         _webSocketClient.Send(JsonConvert.SerializeObject(onPayCallbackRequest));
                         _webSocketClient.MessageReceived.Subscribe(msg =>
                         {
                             try
                             {
-                                _logger.Information("[{0}] Received message: {@1}", nameof(ZendeNixWebSocketClient), msg);
+                                _logger?.Information("[{0}] Received message: {@1}", nameof(ZendeNixWebSocketClient), msg);
                                 _manualResetEvent.Set();
                                 callback.Invoke(JsonConvert.DeserializeObject<OnPayCallbackResponce>(msg.Text));
                             }
