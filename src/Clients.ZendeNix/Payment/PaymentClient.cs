@@ -33,7 +33,7 @@ namespace Clients.ZendeNix.Payment
 
             ServicePointManager.UseNagleAlgorithm = false;
 
-            var optionsRestClientRestComtroller = new RestClientOptions
+            var restClientOptions = new RestClientOptions
             {
                 BaseUrl = new Uri(Settings.Server),
                 MaxTimeout = (int)TimeSpan.FromSeconds(10).TotalMilliseconds,
@@ -43,7 +43,7 @@ namespace Clients.ZendeNix.Payment
                 Expect100Continue = true,
                 ConfigureMessageHandler = configureMessageHandler
             };
-            RestClient = new RestClient(optionsRestClientRestComtroller)
+            RestClient = new RestClient(restClientOptions)
             {
                 Authenticator = new Authenticator(Settings.ApiKey, Settings.UserToken)
             };

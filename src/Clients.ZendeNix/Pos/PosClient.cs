@@ -26,7 +26,7 @@ namespace Clients.ZendeNix.Pos
             _logger = logger;
 
             ServicePointManager.UseNagleAlgorithm = false;
-            var optionsRestClientRestComtroller = new RestClientOptions
+            var restClientOptions = new RestClientOptions
             {
                 BaseUrl = new Uri(settings.Server),
                 MaxTimeout = (int)TimeSpan.FromSeconds(10).TotalMilliseconds,
@@ -37,7 +37,7 @@ namespace Clients.ZendeNix.Pos
                 ConfigureMessageHandler = configureMessageHandler
             };
 
-            _clients = new RestClient(optionsRestClientRestComtroller)
+            _clients = new RestClient(restClientOptions)
             {
                 Authenticator = new Authenticator(settings.ApiKey, settings.UserToken)
             };

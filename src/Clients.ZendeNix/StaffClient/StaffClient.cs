@@ -28,7 +28,7 @@ namespace Clients.ZendeNix.StaffClient
             ServicePointManager.UseNagleAlgorithm = false;
 
 
-            var optionsRestClientRestComtroller = new RestClientOptions
+            var restClientOptions = new RestClientOptions
             {
                 BaseUrl = new Uri(Settings.Server),
                 MaxTimeout = (int)TimeSpan.FromSeconds(10).TotalMilliseconds,
@@ -38,7 +38,7 @@ namespace Clients.ZendeNix.StaffClient
                 Expect100Continue = true,
                 ConfigureMessageHandler = configureMessageHandler
             };
-            RestClient = new RestClient(optionsRestClientRestComtroller)
+            RestClient = new RestClient(restClientOptions)
             {
                 Authenticator = new Authenticator(Settings.ApiKey, Settings.UserToken)
             };
