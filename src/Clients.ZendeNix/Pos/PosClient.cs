@@ -15,7 +15,7 @@ namespace Clients.ZendeNix.Pos
 {
     public class PosClient : IPosClient
     {
-        private readonly RestClient _clients;
+        private readonly RestClient _restClient;
         private readonly ILogger _logger;
         private const string PosListPath = "api/s1/accounts";
         private const string PosCreatePath = "api/s1/account/create";
@@ -37,11 +37,11 @@ namespace Clients.ZendeNix.Pos
                 ConfigureMessageHandler = configureMessageHandler
             };
 
-            _clients = new RestClient(restClientOptions)
+            _restClient = new RestClient(restClientOptions)
             {
                 Authenticator = new Authenticator(settings.ApiKey, settings.UserToken)
             };
-            _clients.UseNewtonsoftJson();
+            _restClient.UseNewtonsoftJson();
         }
 
         public RestResponse<List<PosData>> GetPos()
@@ -55,7 +55,7 @@ namespace Clients.ZendeNix.Pos
                     Timeout = (int)TimeSpan.FromSeconds(10).TotalMilliseconds
                 };
 
-                return _clients.Execute<List<PosData>>(request, _logger);
+                return _restClient.Execute<List<PosData>>(request, _logger);
             }
             catch (Exception ex)
             {
@@ -97,7 +97,7 @@ namespace Clients.ZendeNix.Pos
                     Timeout = (int)TimeSpan.FromSeconds(10).TotalMilliseconds
                 }.AddJsonBody(new { name = posName });
 
-                var restResponse = _clients.Execute<PosData>(request, _logger);
+                var restResponse = _restClient.Execute<PosData>(request, _logger);
                 if (!restResponse.IsSuccessful)
                 {
                     throw new Exception(restResponse.Content);
